@@ -143,19 +143,19 @@ public sealed class BurracoSerializer : TypeModel
                 // A new GameMode member needs a case here and in every reader, or it throws.
                 switch (typedVal)
                 {
-                    case Burraco.Logic.GameMode.ClosureAbility:
+                    case Burraco.Logic.GameMode.ClassicBurraco:
                         ProtoWriter.WriteInt32((int)0, writer);
                         break;
-                    case Burraco.Logic.GameMode.Normale:
+                    case Burraco.Logic.GameMode.BurocoBurraco:
                         ProtoWriter.WriteInt32((int)1, writer);
                         break;
-                    case Burraco.Logic.GameMode.Rapida:
+                    case Burraco.Logic.GameMode.BurocoBurracoPulito:
                         ProtoWriter.WriteInt32((int)2, writer);
                         break;
-                    case Burraco.Logic.GameMode.Supercorta:
+                    case Burraco.Logic.GameMode.BurocoBurracoScopaHonos:
                         ProtoWriter.WriteInt32((int)3, writer);
                         break;
-                    case Burraco.Logic.GameMode.Tressette:
+                    case Burraco.Logic.GameMode.BurrachissimoHonos:
                         ProtoWriter.WriteInt32((int)4, writer);
                         break;
                     default:
@@ -239,13 +239,13 @@ public sealed class BurracoSerializer : TypeModel
                 Burraco.Logic.TurnPhase typedVal = (Burraco.Logic.TurnPhase)turnPhase;
                 switch (typedVal)
                 {
-                    case Burraco.Logic.TurnPhase.TaskSelection:
+                    case Burraco.Logic.TurnPhase.StartTurn:
                         ProtoWriter.WriteInt32((int)0, writer);
                         break;
-                    case Burraco.Logic.TurnPhase.RunCreation:
+                    case Burraco.Logic.TurnPhase.Draw:
                         ProtoWriter.WriteInt32((int)1, writer);
                         break;
-                    case Burraco.Logic.TurnPhase.Gameplay:
+                    case Burraco.Logic.TurnPhase.Play:
                         ProtoWriter.WriteInt32((int)2, writer);
                         break;
                     default:
@@ -292,17 +292,17 @@ public sealed class BurracoSerializer : TypeModel
                 case 1:
                     if(gameState == null) { gameState = new Burraco.Logic.GameState(); ProtoReader.NoteObject(gameState, reader); }
                     // The raw wire int is cast straight to GameMode and matched by member. This
-                    // agrees with the writer only while ClosureAbility through Tressette have the
+                    // agrees with the writer only while ClassicBurraco through BurrachissimoHonos have the
                     // underlying values 0 through 4, in that order.
                     Burraco.Logic.GameMode typedVal = ((Burraco.Logic.GameMode)reader.ReadInt32())
 ;
                     switch (typedVal)
                     {
-                        case Burraco.Logic.GameMode.ClosureAbility:
-                        case Burraco.Logic.GameMode.Normale:
-                        case Burraco.Logic.GameMode.Rapida:
-                        case Burraco.Logic.GameMode.Supercorta:
-                        case Burraco.Logic.GameMode.Tressette:
+                        case Burraco.Logic.GameMode.ClassicBurraco:
+                        case Burraco.Logic.GameMode.BurocoBurraco:
+                        case Burraco.Logic.GameMode.BurocoBurracoPulito:
+                        case Burraco.Logic.GameMode.BurocoBurracoScopaHonos:
+                        case Burraco.Logic.GameMode.BurrachissimoHonos:
                             gameState.GameMode = typedVal;
                             break;
                         default:
@@ -412,9 +412,9 @@ public sealed class BurracoSerializer : TypeModel
 ;
                     switch (typedVal_0)
                     {
-                        case Burraco.Logic.TurnPhase.TaskSelection:
-                        case Burraco.Logic.TurnPhase.RunCreation:
-                        case Burraco.Logic.TurnPhase.Gameplay:
+                        case Burraco.Logic.TurnPhase.StartTurn:
+                        case Burraco.Logic.TurnPhase.Draw:
+                        case Burraco.Logic.TurnPhase.Play:
                             gameState.TurnPhase = typedVal_0;
                             break;
                         default:
@@ -1208,19 +1208,19 @@ public sealed class BurracoSerializer : TypeModel
                 Burraco.Logic.GameMode typedVal = (Burraco.Logic.GameMode)gameMode;
                 switch (typedVal)
                 {
-                    case Burraco.Logic.GameMode.ClosureAbility:
+                    case Burraco.Logic.GameMode.ClassicBurraco:
                         ProtoWriter.WriteInt32((int)0, writer);
                         break;
-                    case Burraco.Logic.GameMode.Normale:
+                    case Burraco.Logic.GameMode.BurocoBurraco:
                         ProtoWriter.WriteInt32((int)1, writer);
                         break;
-                    case Burraco.Logic.GameMode.Rapida:
+                    case Burraco.Logic.GameMode.BurocoBurracoPulito:
                         ProtoWriter.WriteInt32((int)2, writer);
                         break;
-                    case Burraco.Logic.GameMode.Supercorta:
+                    case Burraco.Logic.GameMode.BurocoBurracoScopaHonos:
                         ProtoWriter.WriteInt32((int)3, writer);
                         break;
-                    case Burraco.Logic.GameMode.Tressette:
+                    case Burraco.Logic.GameMode.BurrachissimoHonos:
                         ProtoWriter.WriteInt32((int)4, writer);
                         break;
                     default:
@@ -1240,19 +1240,19 @@ public sealed class BurracoSerializer : TypeModel
         switch (value)
         {
             case (int)0:
-                result = Burraco.Logic.GameMode.ClosureAbility;
+                result = Burraco.Logic.GameMode.ClassicBurraco;
                 break;
             case (int)1:
-                result = Burraco.Logic.GameMode.Normale;
+                result = Burraco.Logic.GameMode.BurocoBurraco;
                 break;
             case (int)2:
-                result = Burraco.Logic.GameMode.Rapida;
+                result = Burraco.Logic.GameMode.BurocoBurracoPulito;
                 break;
             case (int)3:
-                result = Burraco.Logic.GameMode.Supercorta;
+                result = Burraco.Logic.GameMode.BurocoBurracoScopaHonos;
                 break;
             case (int)4:
-                result = Burraco.Logic.GameMode.Tressette;
+                result = Burraco.Logic.GameMode.BurrachissimoHonos;
                 break;
             default:
                 // A wire value other than 0 to 4 throws.
@@ -1428,13 +1428,13 @@ public sealed class BurracoSerializer : TypeModel
                 Burraco.Logic.TurnPhase typedVal = (Burraco.Logic.TurnPhase)turnPhase;
                 switch (typedVal)
                 {
-                    case Burraco.Logic.TurnPhase.TaskSelection:
+                    case Burraco.Logic.TurnPhase.StartTurn:
                         ProtoWriter.WriteInt32((int)0, writer);
                         break;
-                    case Burraco.Logic.TurnPhase.RunCreation:
+                    case Burraco.Logic.TurnPhase.Draw:
                         ProtoWriter.WriteInt32((int)1, writer);
                         break;
-                    case Burraco.Logic.TurnPhase.Gameplay:
+                    case Burraco.Logic.TurnPhase.Play:
                         ProtoWriter.WriteInt32((int)2, writer);
                         break;
                     default:
@@ -1452,13 +1452,13 @@ public sealed class BurracoSerializer : TypeModel
         switch (value)
         {
             case (int)0:
-                result = Burraco.Logic.TurnPhase.TaskSelection;
+                result = Burraco.Logic.TurnPhase.StartTurn;
                 break;
             case (int)1:
-                result = Burraco.Logic.TurnPhase.RunCreation;
+                result = Burraco.Logic.TurnPhase.Draw;
                 break;
             case (int)2:
-                result = Burraco.Logic.TurnPhase.Gameplay;
+                result = Burraco.Logic.TurnPhase.Play;
                 break;
             default:
                 reader.ThrowEnumException(typeof(Burraco.Logic.TurnPhase), value);
@@ -1519,19 +1519,19 @@ public sealed class BurracoSerializer : TypeModel
                 Burraco.Logic.GameMode typedVal = (Burraco.Logic.GameMode)gameMode;
                 switch (typedVal)
                 {
-                    case Burraco.Logic.GameMode.ClosureAbility:
+                    case Burraco.Logic.GameMode.ClassicBurraco:
                         ProtoWriter.WriteInt32((int)0, writer);
                         break;
-                    case Burraco.Logic.GameMode.Normale:
+                    case Burraco.Logic.GameMode.BurocoBurraco:
                         ProtoWriter.WriteInt32((int)1, writer);
                         break;
-                    case Burraco.Logic.GameMode.Rapida:
+                    case Burraco.Logic.GameMode.BurocoBurracoPulito:
                         ProtoWriter.WriteInt32((int)2, writer);
                         break;
-                    case Burraco.Logic.GameMode.Supercorta:
+                    case Burraco.Logic.GameMode.BurocoBurracoScopaHonos:
                         ProtoWriter.WriteInt32((int)3, writer);
                         break;
-                    case Burraco.Logic.GameMode.Tressette:
+                    case Burraco.Logic.GameMode.BurrachissimoHonos:
                         ProtoWriter.WriteInt32((int)4, writer);
                         break;
                     default:
@@ -1576,11 +1576,11 @@ public sealed class BurracoSerializer : TypeModel
 ;
                     switch (typedVal)
                     {
-                        case Burraco.Logic.GameMode.ClosureAbility:
-                        case Burraco.Logic.GameMode.Normale:
-                        case Burraco.Logic.GameMode.Rapida:
-                        case Burraco.Logic.GameMode.Supercorta:
-                        case Burraco.Logic.GameMode.Tressette:
+                        case Burraco.Logic.GameMode.ClassicBurraco:
+                        case Burraco.Logic.GameMode.BurocoBurraco:
+                        case Burraco.Logic.GameMode.BurocoBurracoPulito:
+                        case Burraco.Logic.GameMode.BurocoBurracoScopaHonos:
+                        case Burraco.Logic.GameMode.BurrachissimoHonos:
                             gameInitializer.gameMode = typedVal;
                             break;
                         default:

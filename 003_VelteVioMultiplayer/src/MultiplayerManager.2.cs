@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using VelteVio;
 using VelteVio.Extensions;
+using VelteVio.Foundation;
 
 namespace VelteVio.Multiplayer {
   #region Interfaces

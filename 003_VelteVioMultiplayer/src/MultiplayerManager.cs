@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using VelteVio.Foundation;
 
 namespace VelteVio.Multiplayer {
 	public partial class MultiplayerManager<TRoom, TInvite> : IMultiplayerManager<TRoom, TInvite> where TRoom : Room where TInvite : Invite {
@@ -230,7 +231,7 @@ namespace VelteVio.Multiplayer {
 
 		public event EventHandler<RecoverEndEventArgs> RecoverEnded;
 
-		public event EventHandler<SingleEventArgs<TInvite>> InviteAccepted;
+		public event EventHandler<SingleEventArgs<string>> InviteAccepted;
 
 		public event EventHandler<SingleEventArgs<string>> InviteRefused;
 
@@ -258,6 +259,60 @@ namespace VelteVio.Multiplayer {
 				FireExceptionOccurred(e);
 				fail(e);
 			}
+		}
+
+		public void Connect(User user, Callback<bool> callback = null) {
+			Callback<bool> done = r => { FireCallback(ConnectDone, r); FireCallback(callback, r); };
+			Transition(s => s.Connect(user, done), e => done(e));
+		}
+
+		public void Disconnect(Callback<bool> callback = null) {
+			Callback<bool> done = r => { FireCallback(DisconnectDone, r); FireCallback(callback, r); };
+			Transition(s => s.Disconnect(done), e => done(e));
+		}
+
+		public void CreateRoom(CreateRoomOptions roomOptions, Callback<TRoom> callback = null) {
+			Callback<TRoom> done = r => { FireCallback(RoomCreated, r); FireCallback(callback, r); };
+			Transition(s => s.CreateRoom(roomOptions, done), e => done(e));
+		}
+
+		public void JoinRoom(string roomId, int seatNumber, Callback<TRoom> callback = null) {
+			var done = RoomJoinedThen(callback);
+			Transition(s => s.JoinRoom(roomId, seatNumber, done), e => done(e));
+		}
+
+		public void JoinRandomRoom(IJoinRandomRoomArgs args, Callback<TRoom> callback = null) {
+			var done = RoomJoinedThen(callback);
+			Transition(s => s.JoinRandomRoom(args, done), e => done(e));
+		}
+
+		public void RejoinRoom(object rejoinData, int lastMoveId, Callback<TRoom> callback = null) {
+			var done = RoomJoinedThen(callback);
+			Transition(s => s.RejoinRoom(rejoinData, lastMoveId, done), e => done(e));
+		}
+
+		public void AcceptInvite(Callback<TRoom> callback = null) {
+			var done = RoomJoinedThen(callback);
+			Transition(s => s.AcceptInvite(done), e => done(e));
+		}
+
+		private Callback<TRoom> RoomJoinedThen(Callback<TRoom> callback) {
+			return r => { FireCallback(RoomJoined, r); FireCallback(callback, r); };
+		}
+
+		public void LeaveRoom(Callback<bool> callback = null) {
+			Callback<bool> done = r => { FireCallback(RoomLeft, r); FireCallback(callback, r); };
+			Transition(s => s.LeaveRoom(done), e => done(e));
+		}
+
+		public void DoHostOperation(Action operation, Callback<bool> callback = null) {
+			Callback<bool> done = r => FireCallback(callback, r);
+			Transition(s => s.DoHostOperation(operation, done), e => done(e));
+		}
+
+		public void InvitePlayer(string playerId, int seatNumber = -1, Callback<TInvite> callback = null) {
+			Callback<TInvite> done = r => FireCallback(callback, r);
+			Transition(s => s.InvitePlayer(playerId, seatNumber, done), e => done(e));
 		}
 
 		public void EndMatch() {
@@ -477,6 +532,10 @@ namespace VelteVio.Multiplayer {
 					FireExceptionOccurred(exception);
 				}
 			}
+		}
+
+		private void FireEvent<T>(EventHandler<SingleEventArgs<T>> handler, T value) {
+			FireEvent(handler, new SingleEventArgs<T> { Value = value });
 		}
 
 		private void FireExceptionOccurred(Exception exception) {

@@ -58,7 +58,7 @@ namespace Burraco.Logic
 				PreviousPlayerId = gameState.CurrentPlayerId,
 				NextPlayerId = gameState.StartingPlayerId,
 				PreviousPhase = TurnPhase.StartTurn,
-				NextPhase = TurnPhase.CanPick,
+				NextPhase = TurnPhase.Draw,
 			};
 		}
 		
@@ -68,7 +68,7 @@ namespace Burraco.Logic
 			{
 				GameStateChange.DrawCard(gameState),
 				GameStateChange.ForbidDiscard(gameState, null),
-				GameStateChange.SetTurnPhase(gameState, TurnPhase.CanPlay),
+				GameStateChange.SetTurnPhase(gameState, TurnPhase.Play),
 			};
 		}
 
@@ -82,7 +82,7 @@ namespace Burraco.Logic
 			{
 				GameStateChange.PickUpWaste(gameState),
 				GameStateChange.ForbidDiscard(gameState, (gameState.Scarti.Cards.Count == 1) ? gameState.Scarti[0] : null),
-				GameStateChange.SetTurnPhase(gameState, TurnPhase.CanPlay),
+				GameStateChange.SetTurnPhase(gameState, TurnPhase.Play),
 			};
 		}
 
@@ -106,7 +106,7 @@ namespace Burraco.Logic
 					yield break;
 				}
 			}
-			yield return GameStateChange.SetTurnPhase(gameState, TurnPhase.CanPlay);
+			yield return GameStateChange.SetTurnPhase(gameState, TurnPhase.Play);
 		}
 
 		public IEnumerable<IGameStateChange> Visit(GameState gameState, MakeRun action)

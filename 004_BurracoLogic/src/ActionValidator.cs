@@ -66,10 +66,10 @@ namespace Burraco.Logic
             if (action.SelectedCards.Any(c => !gameState.CurrentPlayer.Mano.Cards.Contains(c)))
                 return ActionValidity.CardNotInYourHand;
 
-            // A new run without combinations allowed is checked as ShortOnly; attaching to an
+            // A new run without combinations allowed is checked as Sequence only; attaching to an
             // existing run checks it against that team run instead.
             if (action.AttachTo == null
-                    ? !RunValidator.IsValid(action.SelectedCards, combinationsAllowed ? CheckRunValidity.Both : CheckRunValidity.ShortOnly)
+                    ? !RunValidator.IsValid(action.SelectedCards, combinationsAllowed ? CheckRunValidity.Both : CheckRunValidity.Sequence)
                     : !RunValidator.CanAttach(gameState.CurrentTeam.Giochi.GetRun(action.AttachTo), action.SelectedCards))
                 return ActionValidity.InvalidRun;
 
@@ -180,7 +180,7 @@ namespace Burraco.Logic
                 return ActionValidity.CardNotInYourHand;
 
             if (action.AttachTo == null
-                    ? !RunValidator.IsValid(action.SelectedCards, combinationsAllowed ? CheckRunValidity.Both : CheckRunValidity.ShortOnly)
+                    ? !RunValidator.IsValid(action.SelectedCards, combinationsAllowed ? CheckRunValidity.Both : CheckRunValidity.Sequence)
                     : !RunValidator.CanAttach(gameState.CurrentTeam.Giochi.GetRun(action.AttachTo), action.SelectedCards))
                 return ActionValidity.InvalidRun;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using IListExtensions;
+using Burraco.Logic.IListExtensions;
 
 namespace Burraco.Logic
 {

@@ -119,7 +119,7 @@ namespace Burraco.Logic
 			try
 			{
 				processing = true;
-				if (Validate(action) != ActionValidity.Valid)
+				if (Validate(action) != ActionValidity.Ok)
 				{
 					throw new InvalidOperationException(string.Format("Expecting a valid action, received {0} ({1})", Validate(action), action));
 				}

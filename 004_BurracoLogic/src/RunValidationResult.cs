@@ -26,12 +26,12 @@ namespace Burraco.Logic
 		public bool SequenceFromAce { get; private set; }
 
 		/// <summary>
-		/// Only ValidEmpty and ValidSequence are true; a null result is false.
+		/// Only ValidGroup and ValidSequence are true; a null result is false.
 		/// </summary>
 		public static implicit operator bool(RunValidationResult result)
 		{
 			return result != null &&
-				(result.Result == RunValidity.ValidEmpty || result.Result == RunValidity.ValidSequence);
+				(result.Result == RunValidity.ValidGroup || result.Result == RunValidity.ValidSequence);
 		}
 
 		/// <summary>

@@ -342,6 +342,10 @@ namespace VelteVio.Foundation.Async {
 			return Catch(x => catchBlock());
 		}
 
+		public Promise(Resolver resolver, PromiseCallbackRunner runner = null)
+			: base((resolve, reject) => resolver(() => resolve(Unit.Value), reject), runner) {
+		}
+
 		/// <summary>
 		/// Untyped counterpart of the resolver signature, with a parameterless resolve.
 		/// </summary>

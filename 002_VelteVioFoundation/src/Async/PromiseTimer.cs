@@ -42,3 +42,61 @@ namespace VelteVio.Foundation.Async
         void Update(float deltaTime);
     }
 }
+
+namespace VelteVio.Foundation.Async
+{
+    public class PromiseTimer : IPromiseTimer
+    {
+        readonly System.Collections.Generic.List<PredicateWait> waiting = new System.Collections.Generic.List<PredicateWait>();
+        float currentTime;
+
+        public Promise WaitFor(float seconds)
+        {
+            return WaitUntil(t => t.elapsedTime >= seconds);
+        }
+
+        public Promise WaitWhile(Func<TimeData, bool> predicate)
+        {
+            return WaitUntil(t => !predicate(t));
+        }
+
+        public Promise WaitUntil(Func<TimeData, bool> predicate)
+        {
+            var wait = new PredicateWait
+            {
+                predicate = predicate,
+                timeStarted = currentTime,
+                pendingPromise = new PromiseResolutionSource(),
+            };
+            waiting.Add(wait);
+            return wait.pendingPromise.Promise;
+        }
+
+        public void Update(float deltaTime)
+        {
+            currentTime += deltaTime;
+            // A copy is walked, so promises settled here may start new waits.
+            foreach (var wait in waiting.ToArray())
+            {
+                wait.timeData.elapsedTime = currentTime - wait.timeStarted;
+                wait.timeData.deltaTime = deltaTime;
+                bool done;
+                try
+                {
+                    done = wait.predicate(wait.timeData);
+                }
+                catch (Exception ex)
+                {
+                    waiting.Remove(wait);
+                    wait.pendingPromise.Reject(ex);
+                    continue;
+                }
+                if (done)
+                {
+                    waiting.Remove(wait);
+                    wait.pendingPromise.Fulfill();
+                }
+            }
+        }
+    }
+}

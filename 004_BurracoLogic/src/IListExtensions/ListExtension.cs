@@ -23,6 +23,11 @@ namespace Burraco.Logic.IListExtensions
                 list[n] = temp;
             }
         }
+        public static string JoinToString<T>(this IEnumerable<T> items, string separator)
+        {
+            return string.Join(separator, items);
+        }
+
         public static T Random<T>(this IList<T> list)
         {
             return list[globalRandom.Next(list.Count)];
