@@ -1883,10 +1883,10 @@ namespace VelteVio.Multiplayer {
 						{ "rmid", Room.CurrentMatchId}
 					});
 				}
-				// Start the next match if we entered after a match ended and all seats are taken by players or bots
-				if (Room.State == RoomState.MatchOver) {
-					// Entering after a match ended with every seat filled starts the next match
-					// straight away, without waiting for a seating change.
+				// Start the match if we entered a waiting room whose seats are all taken by players or bots
+				if (Room.State == RoomState.WaitingForFullRoom) {
+					// Entering a waiting room with every seat filled starts the match straight
+					// away, without waiting for a seating change.
 					if (Room.MatchOrder.All(s => s.Status == SeatStatus.PlayerSeated || s.Status == SeatStatus.Bot)) {
 						InitializeMatch();
 					}
@@ -1968,8 +1968,8 @@ namespace VelteVio.Multiplayer {
 					}
 				}
 
-				// once every seat is taken again after a match, start the next one
-				if (Room.State == RoomState.MatchOver) {
+				// once every seat of a waiting room is taken, start the match
+				if (Room.State == RoomState.WaitingForFullRoom) {
 					// Keys starting with "mo" are match-order updates. A new match is tried only
 					// when the seating changes.
 					if (updatedProperties.Keys.Any(k => k.StartsWith("mo", StringComparison.Ordinal))) {
@@ -2007,7 +2007,7 @@ namespace VelteVio.Multiplayer {
 
 				// check if readyFor1vs1 changed and
 				// begin match if true
-				if (updatedProperties.ContainsKey("rdy") && Room.State == RoomState.MatchOver && Room.Players.Count == 2) {
+				if (updatedProperties.ContainsKey("rdy") && Room.State == RoomState.WaitingForFullRoom && Room.Players.Count == 2) {
 					if (Room.Players.All(p => p.readyFor1vs1)) {
 						if (Room.MatchOrder.All(s => s.Status == SeatStatus.PlayerSeated || s.Status == SeatStatus.Empty)) {
 							Initialize1vs1();
