@@ -262,46 +262,54 @@ namespace VelteVio.Multiplayer {
 		}
 
 		public void Connect(User user, Callback<bool> callback = null) {
-			Callback<bool> done = r => { FireCallback(ConnectDone, r); FireCallback(callback, r); };
+			var done = Announcing(ConnectDone, callback);
 			Transition(s => s.Connect(user, done), e => done(e));
 		}
 
 		public void Disconnect(Callback<bool> callback = null) {
-			Callback<bool> done = r => { FireCallback(DisconnectDone, r); FireCallback(callback, r); };
+			var done = Announcing(DisconnectDone, callback);
 			Transition(s => s.Disconnect(done), e => done(e));
 		}
 
 		public void CreateRoom(CreateRoomOptions roomOptions, Callback<TRoom> callback = null) {
-			Callback<TRoom> done = r => { FireCallback(RoomCreated, r); FireCallback(callback, r); };
+			var done = Announcing(RoomCreated, callback);
 			Transition(s => s.CreateRoom(roomOptions, done), e => done(e));
 		}
 
 		public void JoinRoom(string roomId, int seatNumber, Callback<TRoom> callback = null) {
-			var done = RoomJoinedThen(callback);
+			var done = Announcing(RoomJoined, callback);
 			Transition(s => s.JoinRoom(roomId, seatNumber, done), e => done(e));
 		}
 
 		public void JoinRandomRoom(IJoinRandomRoomArgs args, Callback<TRoom> callback = null) {
-			var done = RoomJoinedThen(callback);
+			var done = Announcing(RoomJoined, callback);
 			Transition(s => s.JoinRandomRoom(args, done), e => done(e));
 		}
 
 		public void RejoinRoom(object rejoinData, int lastMoveId, Callback<TRoom> callback = null) {
-			var done = RoomJoinedThen(callback);
+			var done = Announcing(RoomJoined, callback);
 			Transition(s => s.RejoinRoom(rejoinData, lastMoveId, done), e => done(e));
 		}
 
 		public void AcceptInvite(Callback<TRoom> callback = null) {
-			var done = RoomJoinedThen(callback);
+			var done = Announcing(RoomJoined, callback);
 			Transition(s => s.AcceptInvite(done), e => done(e));
 		}
 
-		private Callback<TRoom> RoomJoinedThen(Callback<TRoom> callback) {
-			return r => { FireCallback(RoomJoined, r); FireCallback(callback, r); };
+		/// <summary>
+		/// A callback that raises the operation's event, then the caller's callback, which may be
+		/// null.
+		/// </summary>
+		private Callback<bool> Announcing(EventHandler<OperationEventArgs> handler, Callback<bool> callback) {
+			return r => { FireCallback(handler, r); FireCallback(callback, r); };
+		}
+
+		private Callback<TRoom> Announcing(EventHandler<OperationEventArgs<TRoom>> handler, Callback<TRoom> callback) {
+			return r => { FireCallback(handler, r); FireCallback(callback, r); };
 		}
 
 		public void LeaveRoom(Callback<bool> callback = null) {
-			Callback<bool> done = r => { FireCallback(RoomLeft, r); FireCallback(callback, r); };
+			var done = Announcing(RoomLeft, callback);
 			Transition(s => s.LeaveRoom(done), e => done(e));
 		}
 

@@ -52,7 +52,7 @@ namespace Burraco.Logic
 
         public Player CurrentPlayer
         {
-            get { return Players[CurrentPlayerId]; }
+            get { return CurrentTeam.Players.First(player => player.Id == CurrentPlayerId); }
         }
 
         public Team CurrentTeam

@@ -1,6 +1,7 @@
 #region Namespaces
 
 using System;
+using System.Collections.Generic;
 
 #endregion
 
@@ -41,13 +42,10 @@ namespace VelteVio.Foundation.Async
         /// </summary>
         void Update(float deltaTime);
     }
-}
 
-namespace VelteVio.Foundation.Async
-{
     public class PromiseTimer : IPromiseTimer
     {
-        readonly System.Collections.Generic.List<PredicateWait> waiting = new System.Collections.Generic.List<PredicateWait>();
+        readonly List<PredicateWait> waiting = new List<PredicateWait>();
         float currentTime;
 
         public Promise WaitFor(float seconds)
