@@ -970,7 +970,7 @@ namespace VelteVio.Multiplayer {
 					// connect completes. In that case the connect callback reports false.
 					Master.FireCallback(ConnectDone, success && !disconnect);
 					if (disconnect) {
-						Master.Disconnect(disconnectCallback);
+						Master.Transition(s => s.Disconnect(disconnectCallback), e => disconnectCallback(e));
 					}
 				} else {
 					Master.CurrentState = new Disconnected(Master);
@@ -1568,8 +1568,11 @@ namespace VelteVio.Multiplayer {
 
 			public sealed override void OnJoinOrCreateRoomDone(Room room, Exception exception) {
 				// A room outside the allowed version range counts as a failed join, so the player
-				// goes back to the lobby.
+				// leaves the room it did join and goes back to the lobby.
 				if (exception != null || room == null || !Master.Config.IsRoomVersionAllowed(room.Version)) {
+					if (exception == null && room != null) {
+						ServiceImpl.LeaveRoom();
+					}
 					Master.CurrentState = new InLobby(Master);
 					Master.FireCallback(OnRoomJoined, exception ?? new Exception(room == null ? NullRoom : VersionInvalid));
 					return; // Error !
@@ -1853,11 +1856,12 @@ namespace VelteVio.Multiplayer {
 					if (value == null) {
 						return;
 					}
-					// After a rejoin, both counters continue from the last move consumed. Example:
-					// a value of 7 makes 8 the next expected action.
+					// After a rejoin, the next expected action continues from the last move
+					// consumed: a value of 7 makes 8 the next expected action. The highest id
+					// seen only grows, since moves replayed during the rejoin may already be stored.
 					Master.Logger.Info("Setting LastMoveId from {0} to {1}", nextGameActionId, value);
-					maxMoveIdSeen = value.Value;
-					nextGameActionId = maxMoveIdSeen+1;
+					maxMoveIdSeen = Math.Max(maxMoveIdSeen, value.Value);
+					nextGameActionId = value.Value+1;
 				}
 			}
 

@@ -247,6 +247,13 @@ namespace Tests.Foundation
             Assert.NotNull(two.ResultOrVDefault());
             Assert.Null(waitable.WaitFor(1).ResultOrVDefault());
 
+            // Waiting goes by the waitable's own comparer.
+            var status = new Waitable<string>("Ready", StringComparer.OrdinalIgnoreCase);
+            Assert.NotNull(status.WaitFor("READY").ResultOrVDefault());
+            var busy = status.WaitFor("busy");
+            status.Value = "BUSY";
+            Assert.NotNull(busy.ResultOrVDefault());
+
             var trigger = new WaitableTrigger();
             var first = trigger.Wait;
             trigger.Trigger();

@@ -44,6 +44,8 @@ namespace Tests.Multiplayer
             Assert.False(connected);
             Assert.True(disconnected);
             Assert.Equal("Disconnected", a.State);
+            // One DisconnectDone for each Disconnect.
+            Assert.Equal(2, order.Count(x => x.StartsWith("disconnect")));
         }
 
         [Fact]
@@ -75,10 +77,15 @@ namespace Tests.Multiplayer
             c.Manager.CreateRoom(new CreateRoomOptions(2) { RoomVersion = 3 }, r => versioned = r.Result);
             net.Step();
             Assert.Equal(3, versioned.Version);
-            b.Manager.JoinRoom(versioned.Id, 1, r => refused = r.Exception);
+            var calls = 0;
+            b.Manager.JoinRoom(versioned.Id, 1, r => { refused = r.Exception; calls++; });
             net.Step();
             Assert.Contains("version", refused.Message);
             Assert.Equal("InLobby", b.State);
+            Assert.Equal(1, calls);
+            Assert.Empty(b.Log);
+            Assert.Contains("left b", c.Log);
+            Assert.Equal(new[] { "c" }, c.Room.Players.Select(p => p.id));
         }
 
         [Fact]
@@ -420,7 +427,12 @@ namespace Tests.Multiplayer
             Assert.Equal(room.Id, rejoined.Id);
             Assert.Equal("PlayerSeated", restarted.State);
             Assert.Equal(SeatStatus.PlayerSeated, b.Room.MatchOrder[0].Status);
+            // Move 3 came back during the rejoin: id 3 is taken until it is consumed.
+            Assert.False(restarted.Manager.SendMove(Net.GameAction(9)));
             Assert.Equal(new[] { 3 }, Net.Receive(restarted));
+            Assert.True(restarted.Manager.SendMove(Net.GameAction(4)));
+            net.Step();
+            Assert.Equal(new[] { 1, 2, 3, 4 }, Net.Receive(b));
         }
 
         [Fact]

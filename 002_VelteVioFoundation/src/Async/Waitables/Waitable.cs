@@ -10,15 +10,17 @@ namespace VelteVio.Foundation.Async.Waitables
     /// </summary>
     public class Waitable<T>
     {
-        readonly Dictionary<T, PromiseResolutionSource> resolutions = new Dictionary<T, PromiseResolutionSource>();
+        readonly Dictionary<T, PromiseResolutionSource> resolutions;
         T m_value;
         readonly IEqualityComparer<T> EqualityComparer;
 
         public Waitable(T value, IEqualityComparer<T> equalityComparer = null)
         {
+            EqualityComparer = equalityComparer ?? System.Collections.Generic.EqualityComparer<T>.Default;
+            // Waiters are keyed with the same comparer that decides whether the value changed.
+            resolutions = new Dictionary<T, PromiseResolutionSource>(EqualityComparer);
             // The starting value is fulfilled straight away, so WaitFor on it is already resolved.
             resolutions.Get(m_value = value, () => new PromiseResolutionSource()).Fulfill();
-            EqualityComparer = equalityComparer ?? System.Collections.Generic.EqualityComparer<T>.Default;
         }
 
         public Promise WaitFor(T value)
