@@ -59,6 +59,20 @@ namespace Tests.Foundation
             Assert.Equal(3, new Promise<int>((resolve, reject) => { resolve(3); throw new Exception(); }).Result());
             Assert.Throws<InvalidOperationException>(() => new Promise((resolve, reject) => { throw new Exception(); }).Result());
             Assert.IsType<InvalidCastException>(Assert.Throws<InvalidOperationException>(() => Promise<object>.Fulfilled("s").OfType<Exception>().Result()).InnerException);
+
+            // Settled on another thread while Thens are being attached, every Then still runs once.
+            for (var round = 0; round < 100; round++)
+            {
+                var shared = new PromiseResolutionSource<int>();
+                int attached = 0, runs = 0;
+                var settled = false;
+                var settler = new System.Threading.Thread(() => { while (System.Threading.Volatile.Read(ref attached) < 100) { } shared.Fulfill(1); System.Threading.Volatile.Write(ref settled, true); });
+                settler.Start();
+                for (; !System.Threading.Volatile.Read(ref settled); attached++)
+                    shared.Promise.Then(x => { System.Threading.Interlocked.Increment(ref runs); });
+                settler.Join();
+                Assert.Equal(attached, runs);
+            }
         }
 
         [Fact]

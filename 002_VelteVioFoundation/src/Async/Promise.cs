@@ -23,6 +23,9 @@ namespace VelteVio.Foundation.Async
 
         static Action onSettled;
 
+        // Guards the state and the stored callbacks, which a resolver may settle from another thread.
+        readonly object sync = new object ();
+
         public Promise (Resolver resolver, PromiseCallbackRunner runner = null)
         {
             // A null runner falls back to the shared default, and every derived promise passes its
@@ -64,28 +67,39 @@ namespace VelteVio.Foundation.Async
 
         void SetAccepted (T value)
         {
-            // Settling happens only once; a later accept or reject, or a throw after a call to
-            // resolve, is ignored.
-            if (State == PromiseState.Pending)
+            Action<T> fulfilled = null;
+            lock (sync)
             {
-                State = PromiseState.Fulfilled;
-                AcceptedValue = value;
-                // Stored callbacks are invoked once and then cleared, so successors attached after
-                // settling go through the fulfilled or rejected branch of AddSuccessor instead.
-                onFulfilled?.Invoke (value);
-                onFulfilled = null;
+                // Settling happens only once; a later accept or reject, or a throw after a call to
+                // resolve, is ignored.
+                if (State == PromiseState.Pending)
+                {
+                    State = PromiseState.Fulfilled;
+                    AcceptedValue = value;
+                    // Stored callbacks are taken once and cleared under the lock, so successors
+                    // attached after settling go through the fulfilled or rejected branch of
+                    // AddSuccessor instead; they are invoked outside the lock.
+                    fulfilled = onFulfilled;
+                    onFulfilled = null;
+                }
             }
+            fulfilled?.Invoke (value);
         }
 
         void SetRejected (Exception reason)
         {
-            if (State == PromiseState.Pending)
+            Action<Exception> rejected = null;
+            lock (sync)
             {
-                State = PromiseState.Rejected;
-                RejectedReason = reason;
-                onRejected?.Invoke (reason);
-                onRejected = null;
+                if (State == PromiseState.Pending)
+                {
+                    State = PromiseState.Rejected;
+                    RejectedReason = reason;
+                    rejected = onRejected;
+                    onRejected = null;
+                }
             }
+            rejected?.Invoke (reason);
         }
 
         /// <summary>
@@ -94,12 +108,18 @@ namespace VelteVio.Foundation.Async
         /// </summary>
         void AddSuccessor (Action<T> fulfill, Action<Exception> reject)
         {
-            switch (State)
+            lock (sync)
             {
-                case PromiseState.Pending:
+                if (State == PromiseState.Pending)
+                {
                     onFulfilled += fulfill;
                     onRejected += reject;
-                    break;
+                    return;
+                }
+            }
+            // Once settled the state no longer changes, so the stored result is read outside the lock.
+            switch (State)
+            {
                 case PromiseState.Fulfilled:
                     fulfill(AcceptedValue);
                     break;
