@@ -100,10 +100,10 @@ namespace Burraco.Logic
                     {
                         if (!gameState.CurrentTeam.Giochi.Runs.Any(run => run.IsBurracoPulito()))
                         {
-                            // A new run of 7 or more cards is enough here, because the run has
-                            // already passed validation above.
+                            // A new run must itself be a burraco pulito: 7 or more cards and no
+                            // jolly or pinella standing in for another card.
                             if (action.AttachTo == null
-                                    ? action.SelectedCards.Count < 7
+                                    ? !new Run().WillBeBurracoPulitoWith(action.SelectedCards)
                                     : !gameState.CurrentTeam.Giochi.GetRun(action.AttachTo).WillBeBurracoPulitoWith(action.SelectedCards))
                                 return ActionValidity.CantCloseWithoutBurracoPulito;
                         }
@@ -210,7 +210,7 @@ namespace Burraco.Logic
                         if (!gameState.CurrentTeam.Giochi.Runs.Any(run => run.IsBurracoPulito()))
                         {
                             if (action.AttachTo == null
-                                    ? action.SelectedCards.Count < 7
+                                    ? !new Run().WillBeBurracoPulitoWith(action.SelectedCards)
                                     : !gameState.CurrentTeam.Giochi.GetRun(action.AttachTo).WillBeBurracoPulitoWith(action.SelectedCards))
                                 return ActionValidity.CantCloseWithoutBurracoPulito;
                         }

@@ -49,11 +49,11 @@ namespace Burraco.Logic
             this.Scores = ScoreCalculator.CalculateFinalScore(gameState);
 
             // The best total is seeded from the first team's score.
-            int bestScore = this.Scores[0];
+            int bestScore = this.Scores[0].Totale;
             foreach (var score in this.Scores.teamScores)
             {
                 if (score.Totale > bestScore) {
-                    bestScore = score;
+                    bestScore = score.Totale;
                 }
             }
 

@@ -149,11 +149,11 @@ namespace Burraco.Logic
 		}
 
 		/// <summary>
-		/// Requires at least one processed action. Peek throws on an empty stack.
+		/// False before any action is processed.
 		/// </summary>
 		public bool CanUndo()
 		{
-			return history.Peek().undoable;
+			return history.Count > 0 && history.Peek().undoable;
 		}
 
 		public void Undo()

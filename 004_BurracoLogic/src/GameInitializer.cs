@@ -61,10 +61,5 @@ namespace Burraco.Logic
         {
             get { return burracoPulito + buracoSporco + tavolo + chiusura + mano + pozzetto + burracoNobile + burracoReale; }
         }
-
-        public static implicit operator int(TeamFinalScore score)
-        {
-            return score.Totale;
-        }
     }
 }

@@ -140,6 +140,9 @@ namespace Tests.Burraco
             // A burraco pulito is needed; closing may be done without a discard.
             Assert.Equal(ActionValidity.CantCloseWithoutBurracoPulito, Closing(GameMode.BurocoBurracoPulito, three, dirty).Validate(Run(three)));
             Assert.Equal(ActionValidity.Ok, Closing(GameMode.BurocoBurracoPulito, three.Append(Jolly()).ToArray(), clean).Validate(Run(three)));
+            // A new run of seven closes only when it is itself clean.
+            Assert.Equal(ActionValidity.CantCloseWithoutBurracoPulito, Closing(GameMode.BurocoBurracoPulito, dirty.Append(Filler[0]).ToArray()).Validate(Run(dirty)));
+            Assert.Equal(ActionValidity.Ok, Closing(GameMode.BurocoBurracoPulito, clean.Append(Filler[0]).ToArray()).Validate(Run(clean)));
             var game = Closing(GameMode.BurocoBurracoPulito, three, clean);
             game.Process(Run(three));
             Assert.True(game.GameState.Finished);
@@ -171,6 +174,11 @@ namespace Tests.Burraco
             Assert.Contains(C(13, Suit.Picche), state.Players[0].Mano.Cards);
             Assert.Equal(5, state.Players[0].Mano.Cards.Count);
             Assert.Equal(TurnPhase.Play, state.TurnPhase);
+
+            // Where a burraco pulito is needed, picking up a jolly into a new run of seven does not close.
+            var dirty = Table.Deal(GameMode.BurrachissimoHonos, Seq(Suit.Quadri, 3, 8), new[] { Jolly() }, TurnPhase.Draw);
+            dirty.GameState.Teams[0].PozzettoPreso = true;
+            Assert.Equal(ActionValidity.CantCloseWithoutBurracoPulito, dirty.Validate(new PickUpAndMakeRun { PlayerId = 0, SelectedCards = Seq(Suit.Quadri, 3, 8).Append(Jolly()).ToList() }));
         }
 
         [Fact]
@@ -281,6 +289,9 @@ namespace Tests.Burraco
             var state = game.GameState;
             var events = new List<Game.GameStateChangeEventArgs>();
             game.GameStateChange += (s, e) => events.Add(e);
+            Assert.False(game.CanUndo());
+            game.Undo();
+            Assert.Empty(events);
 
             game.Process(Run(Seq(Suit.Cuori, 5, 7)));
             Assert.True(game.CanUndo());
