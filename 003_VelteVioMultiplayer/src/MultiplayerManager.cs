@@ -2381,8 +2381,9 @@ namespace VelteVio.Multiplayer {
 
 				Master.Logger.Debug("OnKickedFromRoom ({0})", reason);
 				Master.FireEvent(Master.KickedFromRoom, reason);
-				Master.LeaveRoom(null);
+				// Marked first, so LeaveRoom leaves the seat of a kicked player as it is.
 				kicked = true;
+				Master.LeaveRoom(null);
 			}
 
 			public override string ToString() {
@@ -2497,6 +2498,8 @@ namespace VelteVio.Multiplayer {
 				} else {
 					CurrentInvite = PendingInvites[0];
 					PendingInvites.RemoveAt(0);
+					// Each queued invite gets the whole timeout of its own.
+					timer = Master.Config.incomingInviteTimeout;
 					Master.FireEvent(Master.InviteReceived, (TInvite)CurrentInvite);
 				}
 			}

@@ -234,6 +234,28 @@ namespace Tests.Multiplayer
             Assert.Equal(2, room.CurrentMatchId);
             Assert.Equal(2, a.Matches.Count);
 
+            // A rematch with a bot seated waits for the room to fill again, then starts.
+            var g = net.Connected("g");
+            var h = net.Connected("h");
+            var again = net.Match(g, h);
+            h.Manager.LeaveRoom();
+            net.Step();
+            g.Manager.EndMatch();
+            net.Step();
+            g.Manager.AskRematch();
+            net.Step();
+            Assert.Equal(RoomState.WaitingForFullRoom, again.State);
+            Assert.Equal(SeatStatus.Empty, again.MatchOrder[1].Status);
+            // The room of two goes back to four seats, and the match starts once they are taken.
+            Assert.Equal(4, again.NumberOfPlayers);
+            var joiners = new[] { "i", "j", "k" }.Select(id => net.Connected(id)).ToList();
+            foreach (var joiner in joiners)
+                joiner.Manager.JoinRoom(again.Id, -1);
+            net.Step();
+            Assert.Equal(RoomState.InMatch, again.State);
+            Assert.Equal(2, again.CurrentMatchId);
+            Assert.All(joiners, joiner => Assert.Single(joiner.Matches));
+
             var c = net.Connected("c");
             var d = net.Connected("d");
             var four = net.Create(c, 4);
@@ -302,10 +324,16 @@ namespace Tests.Multiplayer
             Assert.Equal("InLobby", d.State);
             Assert.Equal(SeatStatus.Empty, next.MatchOrder[2].Status);
 
+            var e = net.Connected("e");
+            var other = net.Create(e, 4);
             c.Manager.InvitePlayer("d", 3);
+            e.Manager.InvitePlayer("d", 1);
             net.Run(16);
             Assert.Equal(2, c.Log.Count(l => l == "refused d"));
             Assert.Equal(SeatStatus.Empty, next.MatchOrder[3].Status);
+            // The queued invite gets its own time once the first one is refused.
+            Assert.DoesNotContain("refused d", e.Log);
+            Assert.Equal(other.Id, d.Manager.CurrentIncomingInvite.roomId);
             Assert.False(c.Service.InvitePlayer(new Invite("nobody")));
         }
 
