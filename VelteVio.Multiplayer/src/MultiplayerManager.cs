@@ -22,11 +22,9 @@ namespace VelteVio.Multiplayer {
 
 		private class MatchData {
 			private class MatchInfo {
-				public int maxMoveIdSeen //maxMoveIdSeon inizialization value is 0
-					;
+				public int maxMoveIdSeen; // initialization value is 0
 				public int nextGameActionId = 1;
-				public int sentRestartForMatch //taken from this.Room.CurrentMatchId
-					;
+				public int sentRestartForMatch; // taken from this.Room.CurrentMatchId
 				public Dictionary<int, Move> receivedMoves = new Dictionary<int, Move>();
 			}
 
@@ -561,11 +559,11 @@ namespace VelteVio.Multiplayer {
 		}
 
 		public void FireCallback(EventHandler<OperationEventArgs> handler, CallbackResult<bool> result) {
-			FireEvent(handler, result.Exception == null ? new OperationEventArgs(result.Result) : new OperationEventArgs((Exception)result.Exception));
+			FireEvent(handler, result.Exception == null ? new OperationEventArgs(result.Result) : new OperationEventArgs(result.Exception));
 		}
 
 		public void FireCallback<T>(EventHandler<OperationEventArgs<T>> handler, CallbackResult<T> result) {
-			FireEvent(handler, result.Exception == null ? new OperationEventArgs<T>(result.Result) : new OperationEventArgs<T>((Exception)result.Exception));
+			FireEvent(handler, result.Exception == null ? new OperationEventArgs<T>(result.Result) : new OperationEventArgs<T>(result.Exception));
 		}
 
 		private void FireCallback<T>(Callback<T> callback, CallbackResult<T> result) {
@@ -937,7 +935,7 @@ namespace VelteVio.Multiplayer {
 
 			#endregion
 
-			#region overrides of StateBase
+			#region overrides of State
 
 			public override bool IsConnected {
 				get { return true; }
@@ -1193,7 +1191,7 @@ namespace VelteVio.Multiplayer {
 				});
 			}
 
-			void CkeckLocalUserUpdate(User user) {
+			void CheckLocalUserUpdate(User user) {
 				if (user.id == Me.id) {
 					Master.LocalUser = user;
 				}
@@ -1208,7 +1206,7 @@ namespace VelteVio.Multiplayer {
 				if (user != null) {
 					var oldUser = user.Clone();
 					user.UpdateProperties(properties);
-					CkeckLocalUserUpdate(user);
+					CheckLocalUserUpdate(user);
 					Master.FireEvent(Master.UserPropertiesChanged, new UserPropertiesChangedEventArgs{
 						OldUser = oldUser,
 						NewUser = user,
@@ -1219,7 +1217,7 @@ namespace VelteVio.Multiplayer {
 
 			public override void OnUserJoined(User user) {
 				if (user != null && Room.AddPlayer(user)) {
-					CkeckLocalUserUpdate(user);
+					CheckLocalUserUpdate(user);
 
 					int seatNumber = Room.MatchOrderForUser(user.id);
 
@@ -1281,7 +1279,7 @@ namespace VelteVio.Multiplayer {
 				
 			public override void OnUserPaused(User user) {
 				if (user != null && Room.UpdatePlayer(user) != null) {
-					CkeckLocalUserUpdate(user);
+					CheckLocalUserUpdate(user);
 					int seatNumber = Room.MatchOrderForUser(user.id);
 					if (seatNumber >= 0 && Room.MatchOrder[seatNumber].Status == SeatStatus.PlayerSeated) {
 						AddBot(user);
@@ -1296,7 +1294,7 @@ namespace VelteVio.Multiplayer {
 					if (seatNumber >= 0 && Room.MatchOrder[seatNumber].Status == SeatStatus.Bot) {
 						ResumeFromBot(user);
 					}
-					CkeckLocalUserUpdate(user);
+					CheckLocalUserUpdate(user);
 					Master.FireEvent(Master.UserResumed, user);
 				}
 			}

@@ -7,7 +7,7 @@ namespace VelteVio.Multiplayer {
   /// Shared random source for multiplayer code, safe to use from several threads.
   /// </summary>
   static class Rng {
-    private static readonly SystemRandom rng = new SystemRandom();
+    private static readonly System.Random rng = new System.Random();
 
     internal static int Next(int max) {
       // Every access locks the shared instance, because the random generator is not safe to call

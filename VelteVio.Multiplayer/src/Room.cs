@@ -104,7 +104,7 @@ namespace VelteVio.Multiplayer {
       this.version = source.version;
       // The array is copied so the clone can resize or replace seats without touching the source.
       // The Seat objects themselves are shared, which works because every Seat field is readonly.
-      this.matchOrder = ((IEnumerable<Seat>)source.MatchOrder).ToArray();
+      this.matchOrder = source.MatchOrder.ToArray();
       this.currentTurn = source.CurrentTurn;
       this.turnTimer = source.TurnTimer;
       this.currentMatchId = source.currentMatchId;

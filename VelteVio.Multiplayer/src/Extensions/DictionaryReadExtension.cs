@@ -36,16 +36,12 @@ namespace VelteVio.Extensions
         }
     }
 
-    public class SystemRandom : System.Random
-    {
-    }
-
     public static class RandomExtension
     {
         /// <summary>
         /// One element of list, picked by rng; throws on an empty list.
         /// </summary>
-        public static T Random<T>(this IList<T> list, SystemRandom rng)
+        public static T Random<T>(this IList<T> list, System.Random rng)
         {
             return list[rng.Next(list.Count)];
         }
