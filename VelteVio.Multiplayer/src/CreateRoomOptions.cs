@@ -32,15 +32,15 @@ namespace VelteVio.Multiplayer
 			{
 				this.Properties = new Dictionary<string, object>();
 			}
-			this.Properties["#pl"] = this.MaxPlayers;
+			this.Properties[Room.Keys.NumberOfPlayers] = this.MaxPlayers;
             // A timeout of zero or less leaves "time" unset, so a value left from earlier stays in
             // the dictionary.
             if(this.StartTimeout > 0)
             {
-			    this.Properties["time"] = StartTimeout;
+			    this.Properties[Room.Keys.TurnTimer] = StartTimeout;
             }
-			this.Properties["vis"] = this.StartVisible;
-			this.Properties["ver"] = this.RoomVersion;
+			this.Properties[Room.Keys.Visible] = this.StartVisible;
+			this.Properties[Room.Keys.Version] = this.RoomVersion;
 			return this;
 		}
 

@@ -1201,7 +1201,7 @@ namespace VelteVio.Multiplayer {
 				base.OnUserPropertiesChanged(properties);
 
 				// The update has to carry "id". Updates for users not in the room are ignored.
-				var user = Room.GetPlayerById((string)properties["id"]);
+				var user = Room.GetPlayerById((string)properties[User.Keys.Id]);
 
 				if (user != null) {
 					var oldUser = user.Clone();
@@ -1210,7 +1210,7 @@ namespace VelteVio.Multiplayer {
 					Master.FireEvent(Master.UserPropertiesChanged, new UserPropertiesChangedEventArgs{
 						OldUser = oldUser,
 						NewUser = user,
-						PropertiesChanged = properties.Keys.Except(new[] { "id" }).ToList()
+						PropertiesChanged = properties.Keys.Except(new[] { User.Keys.Id }).ToList()
 					});
 				}
             }
@@ -1270,10 +1270,10 @@ namespace VelteVio.Multiplayer {
 				ServiceImpl.UpdateRoomProperties(new Dictionary<string, object> {
 					{ Room.Keys.MatchOrderFull(seatNumber), Seat.Empty() },
 					{ Room.Keys.MatchOrderStatus(seatNumber), SeatStatus.Empty },
-					{ "time", Room.UserTimeout(Room.State) }
+					{ Room.Keys.TurnTimer, Room.UserTimeout(Room.State) }
 				}, new Dictionary<string, object> {
 					{ Room.Keys.MatchOrderStatus(seatNumber), Room.MatchOrder[seatNumber].Status },
-					{ "state", Room.State}
+					{ Room.Keys.State, Room.State}
 				});
 			}
 				
@@ -1301,7 +1301,7 @@ namespace VelteVio.Multiplayer {
 
 			public override void SetPaused(bool paused) {
 				ServiceImpl.UpdateUserProperties(new Dictionary<string, object> {
-					{"paus", paused}
+					{User.Keys.SelfPaused, paused}
 				});
 
 				// mirror back to in-state
@@ -1342,13 +1342,13 @@ namespace VelteVio.Multiplayer {
 				// The time if for all users in room so if we want to set it we need to do it here
 				// on the other hand it should be old if we join mid match that is why we have the boolean
 				if (resetTimer) {
-					roomProperties.Add("time", Room.TurnTimer + Room.UserTimeout(Room.State)); 
+					roomProperties.Add(Room.Keys.TurnTimer, Room.TurnTimer + Room.UserTimeout(Room.State)); 
 				}
 					
 				// Add bot to the seat
 				ServiceImpl.UpdateRoomProperties(roomProperties, new Dictionary<string, object> {
 					{ Room.Keys.MatchOrderStatus(seatNumber), Room.MatchOrder[seatNumber].Status },
-					{ "state", Room.State }
+					{ Room.Keys.State, Room.State }
 				});
 			}
 
@@ -1688,7 +1688,7 @@ namespace VelteVio.Multiplayer {
 					{ Room.Keys.MatchOrderStatus(seatNumber), SeatStatus.PlayerSeated }
 				};
 				if (Master.RoomVisible)
-					roomProperties.Add("time", Room.UserTimeout(Room.State));
+					roomProperties.Add(Room.Keys.TurnTimer, Room.UserTimeout(Room.State));
 
 				// Taking the seat only succeeds if its status is unchanged. When two players race
 				// for the seat, the loser is handled in OnRoomPropertiesChanged.
@@ -1890,7 +1890,7 @@ namespace VelteVio.Multiplayer {
 					// Stores my rematch marker for the current match on entry, so a rematch vote
 					// already counts for me.
 					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> {
-						{ "rmid", Room.CurrentMatchId}
+						{ User.Keys.RestartForMatchId, Room.CurrentMatchId}
 					});
 				}
 				// Start the match if we entered a waiting room whose seats are all taken by players or bots
@@ -1928,7 +1928,7 @@ namespace VelteVio.Multiplayer {
 					// Only the client whose watchdog crosses zero pushes "time" down, and only if
 					// "time" and "state" still hold the expected values. When several clients
 					// race, only one decrement is applied.
-					ServiceImpl.UpdateRoomProperties(new Dictionary<string, object> { { "time", Room.TurnTimer - 1 - lag } }, new Dictionary<string, object> { { "time", Room.TurnTimer }, { "state", Room.State } });
+					ServiceImpl.UpdateRoomProperties(new Dictionary<string, object> { { Room.Keys.TurnTimer, Room.TurnTimer - 1 - lag } }, new Dictionary<string, object> { { Room.Keys.TurnTimer, Room.TurnTimer }, { Room.Keys.State, Room.State } });
 				} 
 			}
 				
@@ -1945,7 +1945,7 @@ namespace VelteVio.Multiplayer {
 					return;
 				}
 
-				if (updatedProperties.ContainsKey("time")) {
+				if (updatedProperties.ContainsKey(Room.Keys.TurnTimer)) {
 					if (Room.TurnTimer <= 0) {
 						switch (Room.State) {
 							case RoomState.WaitingForFullRoom:
@@ -1982,7 +1982,7 @@ namespace VelteVio.Multiplayer {
 				if (Room.State == RoomState.WaitingForFullRoom) {
 					// Keys starting with "mo" are match-order updates. A new match is tried only
 					// when the seating changes.
-					if (updatedProperties.Keys.Any(k => k.StartsWith("mo", StringComparison.Ordinal))) {
+					if (updatedProperties.Keys.Any(k => k.StartsWith(Room.Keys.MatchOrderPrefix, StringComparison.Ordinal))) {
 						if (Room.MatchOrder.All(s => s.Status == SeatStatus.PlayerSeated || s.Status == SeatStatus.Bot)) {
 							InitializeMatch();
 						}
@@ -1990,10 +1990,10 @@ namespace VelteVio.Multiplayer {
 				}
 
 				// start game from "just about" to the in-game
-				if (updatedProperties.ContainsKey("init") && Room.State == RoomState.InMatch) {
+				if (updatedProperties.ContainsKey(Room.Keys.MatchInitializer) && Room.State == RoomState.InMatch) {
 					Master.FireEvent(Master.MatchStarted, Room.MatchInitializer);
 					// Stop playing
-					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> { { "rdy", false } }, new Dictionary<string, object> { { "rdy", Me.readyFor1vs1 } });
+					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> { { User.Keys.ReadyFor1vs1, false } }, new Dictionary<string, object> { { User.Keys.ReadyFor1vs1, Me.readyFor1vs1 } });
 				}
 					
 				if (updatedProperties.ContainsKey(Room.Keys.MatchOrderStatus(MySeatNumber)) && Room.MatchOrder[MySeatNumber].Status == SeatStatus.Bot) {
@@ -2017,7 +2017,7 @@ namespace VelteVio.Multiplayer {
 
 				// check if readyFor1vs1 changed and
 				// begin match if true
-				if (updatedProperties.ContainsKey("rdy") && Room.State == RoomState.WaitingForFullRoom && Room.Players.Count == 2) {
+				if (updatedProperties.ContainsKey(User.Keys.ReadyFor1vs1) && Room.State == RoomState.WaitingForFullRoom && Room.Players.Count == 2) {
 					if (Room.Players.All(p => p.readyFor1vs1)) {
 						if (Room.MatchOrder.All(s => s.Status == SeatStatus.PlayerSeated || s.Status == SeatStatus.Empty)) {
 							Initialize1vs1();
@@ -2025,7 +2025,7 @@ namespace VelteVio.Multiplayer {
 					}
 				}
 
-				if (updatedProperties.ContainsKey("rmid") && Room.State == RoomState.MatchOver && Room.Players.All(p => p.restartForMatchId == Room.CurrentMatchId)) {
+				if (updatedProperties.ContainsKey(User.Keys.RestartForMatchId) && Room.State == RoomState.MatchOver && Room.Players.All(p => p.restartForMatchId == Room.CurrentMatchId)) {
 					Rematch();
 				}
 			}
@@ -2033,11 +2033,11 @@ namespace VelteVio.Multiplayer {
 			public override bool OpenRoomForLobby() {
 				if (ServiceImpl.OpenRoomForLobby()) {
 					ServiceImpl.UpdateRoomProperties(new Dictionary<string, object> {
-						{ "time", Room.UserTimeout(Room.State) },
-						{ "vis", true }
+						{ Room.Keys.TurnTimer, Room.UserTimeout(Room.State) },
+						{ Room.Keys.Visible, true }
 					}, new Dictionary<string, object> {
-						{ "vis", false },
-						{ "state", Room.State }
+						{ Room.Keys.Visible, false },
+						{ Room.Keys.State, Room.State }
 					});
 
 					Master.FireEvent(Master.RoomReopened);
@@ -2048,8 +2048,8 @@ namespace VelteVio.Multiplayer {
 
 			private void InitializeMatch() {
 				var roomProperties = new Dictionary<string, object> {
-					{ "state", RoomState.WaitingForFullRoom },
-					{ "mid", Room.CurrentMatchId }
+					{ Room.Keys.State, RoomState.WaitingForFullRoom },
+					{ Room.Keys.MatchId, Room.CurrentMatchId }
 				};
 
 				for (int i = 0; i < Room.MatchOrder.Length; i++) {
@@ -2061,12 +2061,12 @@ namespace VelteVio.Multiplayer {
 				// client starts the match first, this call has no effect. The match id goes up by
 				// one, and the timer is set to int.MaxValue, which means unlimited time.
 				Master.MultiplayerService.UpdateRoomProperties(new Dictionary<string, object> {
-					{ "state", RoomState.InMatch },
-					{ "mid", Room.CurrentMatchId + 1 },
-					{ "init", Master.CreateMatchInitializer() },
-					{ "turn", 0 },
-					{ "time", int.MaxValue },
-					{ "vis", false }
+					{ Room.Keys.State, RoomState.InMatch },
+					{ Room.Keys.MatchId, Room.CurrentMatchId + 1 },
+					{ Room.Keys.MatchInitializer, Master.CreateMatchInitializer() },
+					{ Room.Keys.CurrentTurn, 0 },
+					{ Room.Keys.TurnTimer, int.MaxValue },
+					{ Room.Keys.Visible, false }
 				}, roomProperties);
 			}
 
@@ -2076,8 +2076,8 @@ namespace VelteVio.Multiplayer {
 					// Shrinks the room to two seats. It only applies if the room still has four
 					// seats, is waiting, and is on the same match. Seats 2 and 3 are nulled out.
 					Master.MultiplayerService.UpdateRoomProperties(new Dictionary<string, object> {
-						{ "vis", false },
-						{ "#pl", 2 },
+						{ Room.Keys.Visible, false },
+						{ Room.Keys.NumberOfPlayers, 2 },
 						{ Room.Keys.MatchOrderFull(0), playerSeats[0] },
 						{ Room.Keys.MatchOrderFull(1), playerSeats[1] },
 						{ Room.Keys.MatchOrderFull(2), null },
@@ -2087,9 +2087,9 @@ namespace VelteVio.Multiplayer {
 						{ Room.Keys.MatchOrderStatus(2), null },
 						{ Room.Keys.MatchOrderStatus(3), null }
 					}, new Dictionary<string, object> {
-						{"#pl", 4},
-						{ "state", RoomState.WaitingForFullRoom },
-						{ "mid", Room.CurrentMatchId }
+						{Room.Keys.NumberOfPlayers, 4},
+						{ Room.Keys.State, RoomState.WaitingForFullRoom },
+						{ Room.Keys.MatchId, Room.CurrentMatchId }
 					});
 				}
 			}
@@ -2097,9 +2097,9 @@ namespace VelteVio.Multiplayer {
 			public override void AskRematch() {
 				if (Me.restartForMatchId < Room.CurrentMatchId) {
 					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> {
-						{ "rmid", Room.CurrentMatchId }
+						{ User.Keys.RestartForMatchId, Room.CurrentMatchId }
 					}, new Dictionary<string, object> {
-						{ "rmid", Me.restartForMatchId }
+						{ User.Keys.RestartForMatchId, Me.restartForMatchId }
 					});
 				}
 			}
@@ -2123,13 +2123,13 @@ namespace VelteVio.Multiplayer {
 				if (Room.MatchOrder.All(s => s.Status == SeatStatus.PlayerSeated && Room.Players.Any(p => p.id == s.UserId && (!p.Paused || p.restartForMatchId == Room.CurrentMatchId)))) {
 					Master.Logger.Info("[Restart] Rematch Instant");
 					Master.MultiplayerService.UpdateRoomProperties(new Dictionary<string, object> {
-						{ "state", RoomState.InMatch },
-						{ "mid", Room.CurrentMatchId + 1 },
-						{ "time", int.MaxValue },
-						{ "init", Master.CreateMatchInitializer() },
+						{ Room.Keys.State, RoomState.InMatch },
+						{ Room.Keys.MatchId, Room.CurrentMatchId + 1 },
+						{ Room.Keys.TurnTimer, int.MaxValue },
+						{ Room.Keys.MatchInitializer, Master.CreateMatchInitializer() },
 					}, new Dictionary<string, object> {
-						{ "state", RoomState.MatchOver },
-						{ "mid", Room.CurrentMatchId }
+						{ Room.Keys.State, RoomState.MatchOver },
+						{ Room.Keys.MatchId, Room.CurrentMatchId }
 					});
 					return;
 				}
@@ -2142,10 +2142,10 @@ namespace VelteVio.Multiplayer {
 					string.Join(", ", Room.Players.Where(p => p.Paused && p.restartForMatchId < Room.CurrentMatchId).Select(p => p.id).ToArray()));
 
 				var roomProperties = new Dictionary<string, object> {
-					{ "state", RoomState.WaitingForFullRoom },
-					{ "init", null },
-					{ "time", Room.UserTimeout(RoomState.WaitingForFullRoom) },
-					{ "vis", true }
+					{ Room.Keys.State, RoomState.WaitingForFullRoom },
+					{ Room.Keys.MatchInitializer, null },
+					{ Room.Keys.TurnTimer, Room.UserTimeout(RoomState.WaitingForFullRoom) },
+					{ Room.Keys.Visible, true }
 				};
 
 				// Clear void spaces in seat list
@@ -2168,7 +2168,7 @@ namespace VelteVio.Multiplayer {
 				// A room reduced to two seats for 1vs1 goes back to four empty-capable seats for
 				// the next match.
 				if (Room.NumberOfPlayers == 2) {
-					roomProperties.Add("#pl", 4);
+					roomProperties.Add(Room.Keys.NumberOfPlayers, 4);
 					roomProperties.Add(Room.Keys.MatchOrderFull(2), Seat.Empty());
 					roomProperties.Add(Room.Keys.MatchOrderFull(3), Seat.Empty());
 					roomProperties.Add(Room.Keys.MatchOrderStatus(2), SeatStatus.Empty);
@@ -2176,7 +2176,7 @@ namespace VelteVio.Multiplayer {
 				}
 					
 				Master.MultiplayerService.UpdateRoomProperties(roomProperties, new Dictionary<string, object>{
-					{ "state", RoomState.MatchOver }
+					{ Room.Keys.State, RoomState.MatchOver }
 				});
 			}
 
@@ -2272,9 +2272,9 @@ namespace VelteVio.Multiplayer {
 			public override bool ReadyFor1vs1() {
 				if (!Me.readyFor1vs1) {
 					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> {
-						{ "rdy", true }
+						{ User.Keys.ReadyFor1vs1, true }
 					}, new Dictionary<string, object> {
-						{ "rdy", false }
+						{ User.Keys.ReadyFor1vs1, false }
 					});
 					return true;
 				}
@@ -2327,9 +2327,9 @@ namespace VelteVio.Multiplayer {
 				// rejoin can continue from there.
 				if (Master.Match.TryGetMove(nextGameActionId, out move)) {
 					ServiceImpl.UpdateUserProperties(new Dictionary<string, object> {
-						{ "lstmv", nextGameActionId }
+						{ User.Keys.LastReceivedMoveId, nextGameActionId }
 					}, new Dictionary<string, object> {
-						{ "lstmv", Me.lastReceivedMoveID }
+						{ User.Keys.LastReceivedMoveId, Me.lastReceivedMoveID }
 					});
 					nextGameActionId++;
 				}
@@ -2339,10 +2339,10 @@ namespace VelteVio.Multiplayer {
 			public override void EndMatch() {
 				if (Room.State == RoomState.InMatch) {
 					ServiceImpl.UpdateRoomProperties(new Dictionary<string, object> {
-						{ "state", RoomState.MatchOver },
-						{ "init", null }
+						{ Room.Keys.State, RoomState.MatchOver },
+						{ Room.Keys.MatchInitializer, null }
 					}, new Dictionary<string, object> {
-						{ "state", RoomState.InMatch }
+						{ Room.Keys.State, RoomState.InMatch }
 					});
 				}
 			}
@@ -2354,17 +2354,17 @@ namespace VelteVio.Multiplayer {
 				Master.Logger.Info("Called SetTurn {0} with timeout {1}", turn, tTimeout != null ? tTimeout.Value.ToString() : "null");
 
 				var roomProperties = new Dictionary<string, object> {
-					{ "turn", turn },
+					{ Room.Keys.CurrentTurn, turn },
 				};
 
 				if (tTimeout != null) { // if we are requested to update the time for the turn
-					roomProperties.Add("time", tTimeout.Value);
+					roomProperties.Add(Room.Keys.TurnTimer, tTimeout.Value);
 				}
 
 				// The turn property update requires support in the server, otherwise it an instance could be cheated
 				ServiceImpl.UpdateRoomProperties(roomProperties, new Dictionary<string, object> {
-					{ "turn", expected },
-					{ "state", Room.State }
+					{ Room.Keys.CurrentTurn, expected },
+					{ Room.Keys.State, Room.State }
 				});
 
 				return true;
@@ -2401,7 +2401,7 @@ namespace VelteVio.Multiplayer {
 
 			public override void OnEnter(State oldState) {
 				base.OnEnter(oldState);
-				ServiceImpl.UpdateUserProperties(new Dictionary<string, object> { { "rdy", false } });
+				ServiceImpl.UpdateUserProperties(new Dictionary<string, object> { { User.Keys.ReadyFor1vs1, false } });
 			}
 
 			public override void OnRoomLeft(Exception exception) {
