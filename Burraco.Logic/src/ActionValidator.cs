@@ -129,7 +129,7 @@ namespace Burraco.Logic
                         if (!gameState.CurrentTeam.Giochi.Runs.Any(run => run.IsBurraco()))
                         {
                             if (action.AttachTo == null
-                                    ? action.SelectedCards.Count < 7
+                                    ? action.SelectedCards.Count < RunValidator.MinBurracoLenght
                                     : !gameState.CurrentTeam.Giochi.GetRun(action.AttachTo).WillBeBurracoWith(action.SelectedCards))
                                 return ActionValidity.CantCloseWithoutBurraco;
                         }
@@ -233,7 +233,7 @@ namespace Burraco.Logic
                         if (!gameState.CurrentTeam.Giochi.Runs.Any(run => run.IsBurraco()))
                         {
                             if (action.AttachTo == null
-                                    ? action.SelectedCards.Count < 7
+                                    ? action.SelectedCards.Count < RunValidator.MinBurracoLenght
                                     : !gameState.CurrentTeam.Giochi.GetRun(action.AttachTo).WillBeBurracoWith(action.SelectedCards))
                                 return ActionValidity.CantCloseWithoutBurraco;
                         }

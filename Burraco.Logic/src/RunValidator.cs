@@ -304,7 +304,7 @@ namespace Burraco.Logic
         {
             // This does not check the 13-card or one-joker-per-7 limits described above; it only
             // requires 7 cards and a valid run.
-            return run.Cards.Count >= 7 && run.IsValid();
+            return run.Cards.Count >= MinBurracoLenght && run.IsValid();
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace Burraco.Logic
         /// <returns>True se il gruppo è un burraco pulito, altrimenti false</returns>
         public static bool IsBurracoPulito(this Run run)
         {
-            if (run.Cards.Count < 7)
+            if (run.Cards.Count < MinBurracoLenght)
                 return false;
 
             var result = RunValidator.IsValid(run.Cards);
@@ -332,7 +332,7 @@ namespace Burraco.Logic
         /// <returns>True se il gruppo è un burraco sporco, altrimenti false</returns>
         public static bool IsBurracoSporco(this Run run)
         {
-            if (run.Cards.Count < 7)
+            if (run.Cards.Count < MinBurracoLenght)
                 return false;
 
             var result = RunValidator.IsValid(run.Cards);
@@ -366,7 +366,7 @@ namespace Burraco.Logic
         /// <returns>True se diventa un burraco, altrimenti false</returns>
         public static bool WillBeBurracoWith(this Run run, IEnumerable<Card> newCards)
         {
-            return run.Cards.Count + newCards.Count() >= 7 && run.CanAttach(newCards);
+            return run.Cards.Count + newCards.Count() >= MinBurracoLenght && run.CanAttach(newCards);
         }
 
         /// <summary>
@@ -378,7 +378,7 @@ namespace Burraco.Logic
         /// <returns>True se diventa un burraco pulito, altrimenti false</returns>
         public static bool WillBeBurracoPulitoWith(this Run run, IEnumerable<Card> newCards)
         {
-            if (run.Cards.Count + newCards.Count() < 7)
+            if (run.Cards.Count + newCards.Count() < MinBurracoLenght)
                 return false;
 
             var result = RunValidator.IsValid(run.Cards.Concat(newCards));
