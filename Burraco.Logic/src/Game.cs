@@ -53,14 +53,12 @@ namespace Burraco.Logic
 			gameState.Mazzo.Cards.Shuffle(random);
 			gameState.StartingPlayerId = random.Next(gameInitializer.numberOfPlayers);
 
-			var game = new Game(gameState, gameInitializer.matchState, ActionValidator.GetValidator(gameInitializer.gameMode), ActionExecutor.GetExecutor(gameInitializer.gameMode));
-			return game;
+			return new Game(gameState, gameInitializer.matchState, ActionValidator.GetValidator(gameInitializer.gameMode), ActionExecutor.GetExecutor(gameInitializer.gameMode));
 		}
 
 		public static Game LoadGame(GameState gameState, MatchState matchState)
 		{
-			var game = new Game(gameState, matchState, ActionValidator.GetValidator(gameState.GameMode), ActionExecutor.GetExecutor(gameState.GameMode));
-			return game;
+			return new Game(gameState, matchState, ActionValidator.GetValidator(gameState.GameMode), ActionExecutor.GetExecutor(gameState.GameMode));
 		}
 
 		private readonly IActionValidator actionValidator;

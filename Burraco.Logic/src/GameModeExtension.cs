@@ -79,7 +79,7 @@ namespace Burraco.Logic
             // Keeps the low 4 bits of the mode and reduces them modulo 5 onto the five entries in
             // Flags. For example 0x17 gives 7, and 7 % 5 = 2. Any extra bits above the low nibble
             // are dropped.
-            return (GameMode)(byte)(((int)mode & 0x0f) % 5);
+            return (GameMode)(((int)mode & 0x0f) % 5);
         }
 
         public static bool MonteScartiChiuso(this GameMode mode)

@@ -25,9 +25,7 @@ namespace Burraco.Logic
 
             // Rank 65535 scores 30 and must be tested before indexing, since it lies outside the
             // table.
-            int value = card.Rank == 65535 ? 30 : cardScore[card.Rank];
-
-            return value;
+            return card.Rank == 65535 ? 30 : cardScore[card.Rank];
         }
 
         [Obsolete("typo => GetScoreForBurraco")]
@@ -38,7 +36,7 @@ namespace Burraco.Logic
 
         protected virtual int GetScoreForBurraco(IList<Card> burraco)
         {
-            if (burraco.Count < 7)
+            if (burraco.Count < RunValidator.MinBurracoLenght)
                 return 0;
 
             var burracoResult = RunValidator.IsValid(burraco);
@@ -64,12 +62,11 @@ namespace Burraco.Logic
 
         public GameFinalScore CalculateFinalScore(GameState gameState)
         {
-            var finalScore = new GameFinalScore() {
+            return new GameFinalScore() {
                 teamScores = gameState.Teams.Select(
                     team => this.GetFinalScoreForTeam(team)
                     ) .ToArray()
             };
-            return finalScore;
         }
 
         public int GetRunScore (IList<Card> run)
@@ -99,8 +96,8 @@ namespace Burraco.Logic
         private TeamFinalScore GetFinalScoreForTeam(Team team)
         {
             var score = new TeamFinalScore() {
-                chiusura = team.Players.Any(p => p.HaChiuso) ? ScoreForBurracoSporco : 0,
-                pozzetto = team.PozzettoPreso ? 0 : -100,
+                chiusura = team.Players.Any(p => p.HaChiuso) ? puntiChiusura : 0,
+                pozzetto = team.PozzettoPreso ? 0 : -puntiPozzetto,
             };
 
             foreach (var player in team.Players) {
@@ -142,7 +139,7 @@ namespace Burraco.Logic
 
         protected override int GetScoreForBurraco(IList<Card> burraco)
         {
-            if (burraco.Count < 7)
+            if (burraco.Count < RunValidator.MinBurracoLenght)
                 return 0;
 
             var burracoResult = RunValidator.IsValid(burraco);
