@@ -1442,7 +1442,7 @@ namespace VelteVio.Multiplayer {
 			public override void OnConnectDone(bool success, Exception exception) {
 				Master.CurrentState = success ?
 					Target is InRoom ? this : Target.IsReady ? Target : new InLobby(Master)
-					: (State)new Disconnected(Master);
+					: new Disconnected(Master);
 			}
 
 			public override void OnJoinOrCreateRoomDone(Room room, Exception exception) {
